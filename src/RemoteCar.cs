@@ -87,7 +87,7 @@ public class RemoteCar : MonoBehaviour
             // changes to it are not picked up.
             if (!string.IsNullOrEmpty(꿈.꿙()))
             {
-                Color col = UpgradeManager.꿼().꿒(꿈.꿙());
+                Color col = UpgradeManager.Instance().GetColor(꿈.꿙());
                 paintMat.color = col;
                 isUpdated = true;
             }
