@@ -170,7 +170,7 @@ public class Host
     public void Run(string line)
     {
         string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        string rest = line.Trim().Length > words.FirstOrDefault("").Length ? line.Trim().Substring(words[0].Length + 1) : "";
+        string rest = string.Join(" ", words.Skip(1));
         switch (words.FirstOrDefault(""))
         {
             case "click":
@@ -187,7 +187,7 @@ public class Host
                     Console.WriteLine("no keyboard is open");
                     return;
                 }
-                keyboard.text = line.Substring(line.IndexOf("type") + 4).TrimStart(' ');
+                keyboard.text = line.TrimStart().Length > 5 ? line.TrimStart().Substring(5) : "";
                 keyboard.done = true;
                 Frames(1);
                 break;
