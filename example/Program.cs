@@ -24,5 +24,12 @@ host.Print();
 string line;
 while (!Application.quit && (line = Console.ReadLine()) != null)
 {
-    host.Run(line);
+    try
+    {
+        host.Run(line);
+    }
+    catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+    {
+        Console.WriteLine("cannot read \"" + line + "\": " + e.Message);
+    }
 }
