@@ -192,7 +192,7 @@ public class Host
                 Frames(1);
                 break;
             case "wait":
-                Frames((int)Math.Ceiling(float.Parse(rest, CultureInfo.InvariantCulture) / FrameTime));
+                Frames((int)Math.Ceiling(Number(rest) / FrameTime));
                 break;
             case "garage":
                 LoadGarage();
