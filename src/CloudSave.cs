@@ -28,8 +28,9 @@ public static class CloudSave
     public static void Apply()
     {
         GlobalData.SetCash(cash);
-        GlobalData.GetUnlockedCars().Clear();
-        GlobalData.GetUnlockedCars().AddRange(cars);
+        List<string> owned = GlobalData.GetUnlockedCars();
+        owned.Clear();
+        owned.AddRange(cars);
         GlobalData.SaveState();
     }
 }

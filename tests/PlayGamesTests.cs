@@ -58,7 +58,7 @@ public class PlayGamesTests
         host.Do("click confirmPopupYesButton");
         Assert.Equal("Loaded from cloud successfully!", host.garage.errorPopupText.text);
         Assert.Equal("5000", host.garage.CashValue.text);
-        Assert.Contains("CV6", GlobalData.GetUnlockedCars());
+        Assert.Equal(new[] { "G6", "CV6" }, GlobalData.GetUnlockedCars());
         Assert.Contains("cash=5000", Game.Prefs());
     }
 
