@@ -465,7 +465,7 @@ public class GuiInGarage : MonoBehaviour
 			if (!string.IsNullOrEmpty(data))
 			{
 				data = data.Trim();
-				string[] datas = data.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+				string[] datas = data.Split(new string[] { ";" }, StringSplitOptions.None);
 				if (datas.Length > 0)
 				{
 					float v = 0;

@@ -46,6 +46,9 @@ public class RemoteCar : MonoBehaviour
 
     private float intensity_vel;
 
+    // The wheels' pitch is kept here: read back from localEulerAngles it comes flipped past 90.
+    private float wheel_pitch = 0f;
+
     private bool new_player_has_shock = false;
 
     private bool isUpdated = false;
@@ -121,12 +124,13 @@ public class RemoteCar : MonoBehaviour
         // The roll uses squared distance, so it grows fast with speed: 0.1 units in a frame gives
         // 0.01 * 2000 = 20 degrees.
         float num2 = (vector.sqrMagnitude * num) * 2000f;
+        wheel_pitch = (wheel_pitch + num2) % 360f;
         // Steering eases toward the synced angle over about 0.25 s, smoothing network jumps.
         intensity_degree = Mathf.SmoothDamp(intensity_degree, sync.꿺(), ref intensity_vel, 0.25f);
-        left.localEulerAngles = new Vector3(left.localEulerAngles.x + num2, intensity_degree, 0f);
-        right.localEulerAngles = new Vector3(right.localEulerAngles.x + num2, intensity_degree, 0f);
-        tireLeft.localEulerAngles = new Vector3(tireLeft.localEulerAngles.x + num2, 0f, 0f);
-        tireRight.localEulerAngles = new Vector3(tireRight.localEulerAngles.x + num2, 0f, 0f);
+        left.localEulerAngles = new Vector3(wheel_pitch, intensity_degree, 0f);
+        right.localEulerAngles = new Vector3(wheel_pitch, intensity_degree, 0f);
+        tireLeft.localEulerAngles = new Vector3(wheel_pitch, 0f, 0f);
+        tireRight.localEulerAngles = new Vector3(wheel_pitch, 0f, 0f);
         last_pos = transform.position;
     }
 

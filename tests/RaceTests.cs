@@ -114,6 +114,8 @@ public class RaceTests
         Assert.InRange(turned, 0.1f, 29f);
         host.Do("wait 2");
         Assert.Equal(30f, car.right.localEulerAngles.y, 0);
+        host.Do("move 0 0.1", "move 0 0.1", "move 0 0.1", "move 0 0.1", "move 0 0.1", "move 0 0.1");
+        Assert.Equal(60f, car.tireLeft.localEulerAngles.x, 2);
 
         car.transform.localEulerAngles = new Vector3(0f, 90f, 0f);
         float low = 9f, high = -9f;

@@ -38,6 +38,9 @@ public class SettingsTests
         Assert.Contains("cash 9000", second);
         Assert.Contains("car: CV6, owned, colour red", second);
         Assert.Contains("controlLabel \"Auto\"", second);
+        Game.folder = Path.GetDirectoryName(prefs);
+        Game.Start(keepFolder: true);
+        Assert.True(BookSetting.SoundOn);
     }
 
     [Fact]

@@ -390,9 +390,7 @@ namespace 꿼
             PlayerPrefs.SetString("13", text10);
             string text11 = 꿞.꿼(CollectibleIndex);
             PlayerPrefs.SetString("12", text11);
-            // Key "2" is always written as 0 whatever SoundOn holds, so after a save the next Read
-            // sees 0 and starts with SoundOn false.
-            string text12 = 꿞.꿼(0);
+            string text12 = 꿞.꿼(SoundOn ? 1 : 0);
             PlayerPrefs.SetString("2", text12);
             string text13 = 꿞.꿼(GPPSMode ? 1 : 0);
             PlayerPrefs.SetString("14", text13);
