@@ -42,9 +42,9 @@ public class RemoteCar : MonoBehaviour
 
     private Vector3 last_pos;
 
-    private float intensity_degree = 0f;
+    private float steering_degree = 0f;
 
-    private float intensity_vel;
+    private float steering_vel;
 
     // The wheels' pitch is kept here: read back from localEulerAngles it comes flipped past 90.
     private float wheel_pitch = 0f;
@@ -66,7 +66,7 @@ public class RemoteCar : MonoBehaviour
         Enable_Camera(false);
 
         StartCoroutine(UpdateNameLabel());
-        StartCoroutine(this.UpdateRotatePart());
+        StartCoroutine(UpdateRotatePart());
     }
 
     // Update is called once per frame
@@ -112,23 +112,23 @@ public class RemoteCar : MonoBehaviour
         {
             shockTarget.SetActive(sync.꿼(RtmPlayerSync.ft.뀀));
         }
-        Vector3 vector = transform.position - last_pos;
+        Vector3 move = transform.position - last_pos;
         // The sign of the cross product's y tells forward from backward motion relative to the
-        // car's right axis, and num flips the roll direction to match.
-        Vector3 vector2 = Vector3.Cross(transform.right, vector);
-        float num = 1.0f;
-        if (vector2.y > 0.0)
+        // car's right axis, and direction flips the roll to match.
+        Vector3 cross = Vector3.Cross(transform.right, move);
+        float direction = 1.0f;
+        if (cross.y > 0f)
         {
-            num = -1f;
+            direction = -1f;
         }
         // The roll uses squared distance, so it grows fast with speed: 0.1 units in a frame gives
         // 0.01 * 2000 = 20 degrees.
-        float num2 = (vector.sqrMagnitude * num) * 2000f;
-        wheel_pitch = (wheel_pitch + num2) % 360f;
+        float roll = move.sqrMagnitude * direction * 2000f;
+        wheel_pitch = (wheel_pitch + roll) % 360f;
         // Steering eases toward the synced angle over about 0.25 s, smoothing network jumps.
-        intensity_degree = Mathf.SmoothDamp(intensity_degree, sync.꿺(), ref intensity_vel, 0.25f);
-        left.localEulerAngles = new Vector3(wheel_pitch, intensity_degree, 0f);
-        right.localEulerAngles = new Vector3(wheel_pitch, intensity_degree, 0f);
+        steering_degree = Mathf.SmoothDamp(steering_degree, sync.꿺(), ref steering_vel, 0.25f);
+        left.localEulerAngles = new Vector3(wheel_pitch, steering_degree, 0f);
+        right.localEulerAngles = new Vector3(wheel_pitch, steering_degree, 0f);
         tireLeft.localEulerAngles = new Vector3(wheel_pitch, 0f, 0f);
         tireRight.localEulerAngles = new Vector3(wheel_pitch, 0f, 0f);
         last_pos = transform.position;
