@@ -15,8 +15,8 @@ namespace 꿼
         #region 常量定义
 
         /// <summary>
-        /// Preference keys are short numeric strings; Read and Write use the literals directly, so
-        /// changing a value here does not move any stored data.
+        /// Preference keys are short numeric strings. Read and Write name keys "5", "6" and "7" by
+        /// their literals, since what is stored under them differs from these names.
         /// </summary>
         public const string key_bookID = "1";
         public const string key_startWithSoundOff = "2";
@@ -97,20 +97,20 @@ namespace 꿼
         /// </summary>
         static BookSetting()
         {
-            SmoothJoystickVal = 1f;
-            SteeringAssistVal = 1f;
+            SmoothJoystickVal = default_fSmoothJoystickVal;
+            SteeringAssistVal = default_fSteeringAssistVal;
             SoundOn = true;
             GPPSMode = false;
-            LastFocusTime = 750;
-            MyCarSkin = "G6";
-            MyPlayerName = "Player";
+            LastFocusTime = default_nLastTimeAppRareTime;
+            MyCarSkin = default_MyCarSkin;
+            MyPlayerName = default_MyPlayerName;
             // This default is true while default_bEnableShake is false; Read falls back to 1 (on)
             // when the key is absent, so true is what a fresh install gets.
             EnableShake = true;
-            GPPSEnable = true;
+            GPPSEnable = default_bGPPSEnable;
             RemainFastRefillTimes = 0;
             LevelPassTimes = 0;
-            CollectibleIndex = -1;
+            CollectibleIndex = default_CollectibleIndex;
 
             BoughtCarSkins = new List<string>();
             SingleLevelAssists = new List<string>();
@@ -272,62 +272,42 @@ namespace 꿼
         private static void ReadEx()
         {
             // bookID is parsed but not used afterwards; Write always stores 41 under the same key.
-            string text = PlayerPrefs.GetString("1"); // bookID
-            int bookID = 꿞.꿼(text, 41);
+            int bookID = 꿞.꿼(PlayerPrefs.GetString(key_bookID), 41);
 
-            string text2 = PlayerPrefs.GetString("3"); // fSmoothJoystickVal
-            SmoothJoystickVal = 꿞.꿼(text2, 1f);
+            SmoothJoystickVal = 꿞.꿼(PlayerPrefs.GetString(key_fSmoothJoystickVal), default_fSmoothJoystickVal);
 
-            string text3 = PlayerPrefs.GetString("4"); // fSteeringAssistVal
-            SteeringAssistVal = 꿞.꿼(text3, 1f);
+            SteeringAssistVal = 꿞.꿼(PlayerPrefs.GetString(key_fSteeringAssistVal), default_fSteeringAssistVal);
 
             // The inline note names the list key "6" and "7" while the constants call those keys
             // guide music and voice; Write uses the same keys, so the pairing stays consistent.
-            string text4 = PlayerPrefs.GetString("6"); // BoughtCarSkins
-            BoughtCarSkins = 꿞.꿲(text4);
+            BoughtCarSkins = 꿞.꿲(PlayerPrefs.GetString("6")); // BoughtCarSkins
 
-            string text5 = PlayerPrefs.GetString("7"); // SingleLevelAssists
-            SingleLevelAssists = 꿞.꿲(text5);
+            SingleLevelAssists = 꿞.꿲(PlayerPrefs.GetString("7")); // SingleLevelAssists
 
-            string text6 = PlayerPrefs.GetString("16"); // CarSkins
-            ReadDictionaryFromStr(text6);
+            ReadDictionaryFromStr(PlayerPrefs.GetString(key_CarSkins));
 
-            string text7 = PlayerPrefs.GetString("8"); // myCarSkin
-            MyCarSkin = 꿞.꿼(text7, "G6");
+            MyCarSkin = 꿞.꿼(PlayerPrefs.GetString(key_myCarSkin), default_MyCarSkin);
 
-            string text8 = PlayerPrefs.GetString("9"); // PlayerName
-            MyPlayerName = 꿞.꿼(text8, "Player");
+            MyPlayerName = 꿞.꿼(PlayerPrefs.GetString(key_MyPlayerName), default_MyPlayerName);
 
-            string text9 = PlayerPrefs.GetString("5"); // lastFocusTime
-            LastFocusTime = 꿞.꿼(text9, 750);
+            LastFocusTime = 꿞.꿼(PlayerPrefs.GetString("5"), default_nLastTimeAppRareTime); // lastFocusTime
 
-            string text10 = PlayerPrefs.GetString("11"); // nRemainFastRefillTimes
-            RemainFastRefillTimes = 꿞.꿼(text10, 0);
+            RemainFastRefillTimes = 꿞.꿼(PlayerPrefs.GetString(key_nRemainFastRefillTimes), 0);
 
-            string text11 = PlayerPrefs.GetString("13"); // nLevelPassTimes
-            LevelPassTimes = 꿞.꿼(text11, 0);
+            LevelPassTimes = 꿞.꿼(PlayerPrefs.GetString(key_nLevelPassTimes), 0);
 
-            string text12 = PlayerPrefs.GetString("12"); // CollectibleIndex
-            CollectibleIndex = 꿞.꿼(text12, -1);
+            CollectibleIndex = 꿞.꿼(PlayerPrefs.GetString(key_CollectibleIndex), default_CollectibleIndex);
 
             // Stored as an int flag where 1 means on; a missing key falls back to 1, so sound
             // starts on.
-            string text13 = PlayerPrefs.GetString("2"); // StartWithSoundOff
-            int tmp = 꿞.꿼(text13, 1);
-            SoundOn = tmp == 1;
+            SoundOn = 꿞.꿼(PlayerPrefs.GetString(key_startWithSoundOff), 1) == 1;
 
-            string text14 = PlayerPrefs.GetString("14"); // GPPSMODE
             // Only the exact value 1 counts as true; any other number reads as false.
-            int tmp1 = 꿞.꿼(text14, 0);
-            GPPSMode = tmp1==1;
+            GPPSMode = 꿞.꿼(PlayerPrefs.GetString(key_bGPPSMode), 0) == 1;
 
-            string text15 = PlayerPrefs.GetString("10"); // EnableShake
-            int tmp2 = 꿞.꿼(text15, 1);
-            EnableShake = tmp2 == 1;
+            EnableShake = 꿞.꿼(PlayerPrefs.GetString(key_bEnableShake), 1) == 1;
 
-            string text16 = PlayerPrefs.GetString("15"); // EnableGPPS
-            int tmp3 = 꿞.꿼(text16, 1);
-            GPPSEnable = tmp3 == 1;
+            GPPSEnable = 꿞.꿼(PlayerPrefs.GetString(key_bGPPSEnable), 1) == 1;
         }
 
         /// <summary>
@@ -336,8 +316,7 @@ namespace 꿼
         /// </summary>
         public static void ReadDictionaryFromStr(string str)
         {
-            List<string> stringList = 꿞.꿲(str);
-            foreach (string text in stringList)
+            foreach (string text in 꿞.꿲(str))
             {
                 string[] array = text.Split(new string[]
                 {
@@ -361,43 +340,27 @@ namespace 꿼
             {
                 list.Add(string.Format("{0}={1}", keyValuePair.Key, keyValuePair.Value));
             }
-            string result = 꿞.꿼(list);
-            return result;
+            return 꿞.꿼(list);
         }
 
         private static void Write()
         {
-            string text = 꿞.꿼(41);
-            PlayerPrefs.SetString("1", text);
-            string text2 = 꿞.꿼(SmoothJoystickVal);
-            PlayerPrefs.SetString("3", text2);
-            string text3 = 꿞.꿼(SteeringAssistVal);
-            PlayerPrefs.SetString("4", text3);
-            string text4 = 꿞.꿼(BoughtCarSkins);
-            PlayerPrefs.SetString("6", text4);
-            string text5 = 꿞.꿼(SingleLevelAssists);
-            PlayerPrefs.SetString("7", text5);
-            PlayerPrefs.SetString("16", SaveDictionaryToStr());
-            string text6 = 꿞.꿼(MyCarSkin);
-            PlayerPrefs.SetString("8", text6);
-            string text7 = 꿞.꿼(MyPlayerName);
-            PlayerPrefs.SetString("9", text7);
-            string text8 = 꿞.꿼(LastFocusTime);
-            PlayerPrefs.SetString("5", text8);
-            string text9 = 꿞.꿼(RemainFastRefillTimes);
-            PlayerPrefs.SetString("11", text9);
-            string text10 = 꿞.꿼(LevelPassTimes);
-            PlayerPrefs.SetString("13", text10);
-            string text11 = 꿞.꿼(CollectibleIndex);
-            PlayerPrefs.SetString("12", text11);
-            string text12 = 꿞.꿼(SoundOn ? 1 : 0);
-            PlayerPrefs.SetString("2", text12);
-            string text13 = 꿞.꿼(GPPSMode ? 1 : 0);
-            PlayerPrefs.SetString("14", text13);
-            string text14 = 꿞.꿼(EnableShake ? 1 : 0);
-            PlayerPrefs.SetString("10", text14);
-            string text15 = 꿞.꿼(GPPSEnable ? 1 : 0);
-            PlayerPrefs.SetString("15", text15);
+            PlayerPrefs.SetString(key_bookID, 꿞.꿼(41));
+            PlayerPrefs.SetString(key_fSmoothJoystickVal, 꿞.꿼(SmoothJoystickVal));
+            PlayerPrefs.SetString(key_fSteeringAssistVal, 꿞.꿼(SteeringAssistVal));
+            PlayerPrefs.SetString("6", 꿞.꿼(BoughtCarSkins));
+            PlayerPrefs.SetString("7", 꿞.꿼(SingleLevelAssists));
+            PlayerPrefs.SetString(key_CarSkins, SaveDictionaryToStr());
+            PlayerPrefs.SetString(key_myCarSkin, 꿞.꿼(MyCarSkin));
+            PlayerPrefs.SetString(key_MyPlayerName, 꿞.꿼(MyPlayerName));
+            PlayerPrefs.SetString("5", 꿞.꿼(LastFocusTime));
+            PlayerPrefs.SetString(key_nRemainFastRefillTimes, 꿞.꿼(RemainFastRefillTimes));
+            PlayerPrefs.SetString(key_nLevelPassTimes, 꿞.꿼(LevelPassTimes));
+            PlayerPrefs.SetString(key_CollectibleIndex, 꿞.꿼(CollectibleIndex));
+            PlayerPrefs.SetString(key_startWithSoundOff, 꿞.꿼(SoundOn ? 1 : 0));
+            PlayerPrefs.SetString(key_bGPPSMode, 꿞.꿼(GPPSMode ? 1 : 0));
+            PlayerPrefs.SetString(key_bEnableShake, 꿞.꿼(EnableShake ? 1 : 0));
+            PlayerPrefs.SetString(key_bGPPSEnable, 꿞.꿼(GPPSEnable ? 1 : 0));
         }
         #endregion
     }
