@@ -413,7 +413,7 @@ public class GuiInGarage : MonoBehaviour
             }
 
             button.BindColorDetail(item);
-            (button.GetComponent<UISprite>() as UIWidget).color = item.MainColor;
+            button.GetComponent<UISprite>().color = item.MainColor;
             button.OnClicked(OnColorButtonClicked);
 
             button.transform.localPosition = new Vector3(x1, y1, 0);
@@ -744,9 +744,9 @@ public class GuiInGarage : MonoBehaviour
         if (v)
         {
             GameManager.SetGameType(GameManager.GameType.SinglePlayer);
-            ((UIWidget)singlePlayerButton).color = Color.green;
+            singlePlayerButton.color = Color.green;
             singlePlayerButton.spriteName = "FlatBold";
-            ((UIWidget)multiplayerButton).color = Color.white;
+            multiplayerButton.color = Color.white;
             multiplayerButton.spriteName = "Flat";
         }
     }
@@ -756,9 +756,9 @@ public class GuiInGarage : MonoBehaviour
         if (v)
         {
             GameManager.SetGameType(GameManager.GameType.Multiplayer);
-            ((UIWidget)singlePlayerButton).color = Color.white;
+            singlePlayerButton.color = Color.white;
             singlePlayerButton.spriteName = "Flat";
-            ((UIWidget)multiplayerButton).color = Color.green;
+            multiplayerButton.color = Color.green;
             multiplayerButton.spriteName = "FlatBold";
         }
     }
@@ -767,9 +767,9 @@ public class GuiInGarage : MonoBehaviour
     {
         if (v)
         {
-            ((UIWidget)track1Button).color = Color.green;
+            track1Button.color = Color.green;
             track1Button.spriteName = "FlatBold";
-            ((UIWidget)track2Button).color = Color.white;
+            track2Button.color = Color.white;
             track2Button.spriteName = "Flat";
         }
     }
@@ -778,9 +778,9 @@ public class GuiInGarage : MonoBehaviour
     {
         if (v)
         {
-            ((UIWidget)track1Button).color = Color.white;
+            track1Button.color = Color.white;
             track1Button.spriteName = "Flat";
-            ((UIWidget)track2Button).color = Color.green;
+            track2Button.color = Color.green;
             track2Button.spriteName = "FlatBold";
         }
     }
@@ -789,11 +789,11 @@ public class GuiInGarage : MonoBehaviour
     {
         if (v)
         {
-            ((UIWidget)setting1Button).color = Color.green;
+            setting1Button.color = Color.green;
             setting1Button.spriteName = "FlatBold";
-            ((UIWidget)setting2Button).color = Color.white;
+            setting2Button.color = Color.white;
             setting2Button.spriteName = "Flat";
-            ((UIWidget)setting3Button).color = Color.white;
+            setting3Button.color = Color.white;
             setting3Button.spriteName = "Flat";
         }
     }
@@ -802,11 +802,11 @@ public class GuiInGarage : MonoBehaviour
     {
         if (v)
         {
-            ((UIWidget)setting1Button).color = Color.white;
+            setting1Button.color = Color.white;
             setting1Button.spriteName = "Flat";
-            ((UIWidget)setting2Button).color = Color.green;
+            setting2Button.color = Color.green;
             setting2Button.spriteName = "FlatBold";
-            ((UIWidget)setting3Button).color = Color.white;
+            setting3Button.color = Color.white;
             setting3Button.spriteName = "Flat";
         }
     }
@@ -815,11 +815,11 @@ public class GuiInGarage : MonoBehaviour
     {
         if (v)
         {
-            ((UIWidget)setting1Button).color = Color.white;
+            setting1Button.color = Color.white;
             setting1Button.spriteName = "Flat";
-            ((UIWidget)setting2Button).color = Color.white;
+            setting2Button.color = Color.white;
             setting2Button.spriteName = "Flat";
-            ((UIWidget)setting3Button).color = Color.green;
+            setting3Button.color = Color.green;
             setting3Button.spriteName = "FlatBold";
         }
     }
@@ -829,9 +829,9 @@ public class GuiInGarage : MonoBehaviour
         if (v)
         {
             multiplayerType = MultiplayerType.QuickMatch;
-            ((UIWidget)quickMatchButton).color = Color.green;
+            quickMatchButton.color = Color.green;
             quickMatchButton.spriteName = "FlatBold";
-            ((UIWidget)inviteFriendButton).color = Color.white;
+            inviteFriendButton.color = Color.white;
             inviteFriendButton.spriteName = "Flat";
         }
     }
@@ -841,9 +841,9 @@ public class GuiInGarage : MonoBehaviour
         if (v)
         {
             multiplayerType = MultiplayerType.InviteFriend;
-            ((UIWidget)quickMatchButton).color = Color.white;
+            quickMatchButton.color = Color.white;
             quickMatchButton.spriteName = "Flat";
-            ((UIWidget)inviteFriendButton).color = Color.green;
+            inviteFriendButton.color = Color.green;
             inviteFriendButton.spriteName = "FlatBold";
         }
     }
@@ -1413,7 +1413,7 @@ public class GuiInGarage : MonoBehaviour
         }
 
         backButtonLabel.text = "BACK";
-        ((UIWidget)backButtonIcon).color = Color.black;
+        backButtonIcon.color = Color.black;
         
         switch (state)
         {
@@ -1489,7 +1489,7 @@ public class GuiInGarage : MonoBehaviour
                 backButtonLabel.text = "CANCEL";
                 connectionFailedMessage.SetActive(false);
                 waitingSpinner.SetActive(true);
-                ((UIWidget)backButtonIcon).color = new Color32(128, 128, 128, 255);
+                backButtonIcon.color = new Color32(128, 128, 128, 255);
                 break;
         }
 
@@ -1519,14 +1519,14 @@ public class GuiInGarage : MonoBehaviour
         UpdateSelectedCarColor();
 
         // Drives the loading bar while a scene is loading. The bar spans 1280 units, centred on 0.
-        // progress + 0.05 keeps the bar visible at the start. Example: progress 0.45 gives loadY
+        // progress + 0.05 keeps the bar visible at the start. Example: progress 0.45 gives filled
         // 0.5, a width of 640, and the indicator at -640 + 640 = 0.
         if (loadingProgress != null)
         {
-            float loadX = 1280f;
-            float loadY = loadingProgress.progress + 0.05f;
-            loadingIndicator.transform.localPosition = new Vector3(-loadX/2 + loadX * loadY, loadingBar.transform.localPosition.y, loadingBar.transform.localPosition.z);
-            ((UIWidget)loadingBar).width = (int)(loadX * loadY);
+            float barWidth = 1280f;
+            float filled = loadingProgress.progress + 0.05f;
+            loadingIndicator.transform.localPosition = new Vector3(-barWidth/2 + barWidth * filled, loadingBar.transform.localPosition.y, loadingBar.transform.localPosition.z);
+            loadingBar.width = (int)(barWidth * filled);
         }
         else if (Input.GetKeyDown(KeyCode.Escape))
         {
@@ -1740,11 +1740,11 @@ public class GuiInGarage : MonoBehaviour
                     // The chosen track is read back from the button colour set by OnTrack1Clicked
                     // or OnTrack2Clicked. Any other colour change on these buttons changes which
                     // scene loads. With neither button green, "road1" is loaded.
-                    if (((UIWidget)track1Button).color == Color.green)
+                    if (track1Button.color == Color.green)
                     {
                         currentScene = "s";
                     }
-                    else if (((UIWidget)track2Button).color == Color.green)
+                    else if (track2Button.color == Color.green)
                     {
                         currentScene = "t1";
                     }
@@ -1833,11 +1833,11 @@ public class GuiInGarage : MonoBehaviour
                 CarBuyPrice.text = GarageManager.Instance().GetSelectedCar().buyPrice.ToString();
                 if (GlobalData.GetCash() >= GarageManager.Instance().GetSelectedCar().buyPrice)
                 {
-                    ((UIWidget)CarBuyButton).color = greenColor;
+                    CarBuyButton.color = greenColor;
                 }
                 else
                 {
-                    ((UIWidget)CarBuyButton).color = redColor;
+                    CarBuyButton.color = redColor;
                 }
             }
 
